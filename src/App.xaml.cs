@@ -1,0 +1,9 @@
+using System.Windows;
+using XamlAnimatedGif;
+
+namespace BackupApp
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,235 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Windows;
+
+namespace BackupApp
+{
+    public class WSL
+    {
+
+
+        private string _actualSubDir;
+        private string _errorOutput;
+        private string _actualDir;
+        void p_OutputDataReceivedRsync(object sender, DataReceivedEventArgs e)
+        {
+            if (!string.IsNullOrEmpty(e.Data))
+            {
+                string newContent;
+                // rsync lists files relative to the source's last segment, so lines starting with
+                // it are file names. Other lines are progress updates for the current file.
+                if (e.Data.StartsWith(_actualDir))
+                {
+                    _actualSubDir = e.Data;
+                    // Redraws the view as current file, blank line, progress, then all errors seen
+                    // so far in the run.
+                    newContent = _actualSubDir + "\n\n\n\n" + _errorOutput;
+                }
+                else
+                {
+                    newContent = _actualSubDir + "\n\n" + e.Data + "\n\n" + _errorOutput;
+                }
+                UIAction.RunAction("OutSet", newContent);
+            }
+        }
+        void p_OutputDataReceivedScp(object sender, DataReceivedEventArgs e)
+        {
+            if (!string.IsNullOrEmpty(e.Data))
+            {
+                string newContent;
+                if (e.Data.StartsWith(_actualDir))
+                {
+                    _actualSubDir = e.Data;
+                    newContent = _actualSubDir + "\n\n\n\n" + _errorOutput;
+                }
+                else
+                {
+                    newContent = _actualSubDir + "\n\n" + e.Data + "\n\n" + _errorOutput;
+                }
+                UIAction.RunAction("OutSet", newContent);
+            }
+        }
+
+        void p_ErrorDataReceived(object sender, DataReceivedEventArgs e)
+        {
+            if (!string.IsNullOrEmpty(e.Data))
+            {
+                // Errors are both kept, so later OutSet redraws still show them, and appended
+                // immediately.
+                _errorOutput = _errorOutput + " ERROR: " + e.Data + "\n";
+                UIAction.RunAction("OutAppend", " ERROR: " + e.Data + "\n");
+            }
+        }
+
+        /// <summary>
+        /// POSIX single-quoting: each embedded quote closes, escapes and reopens. For example, it's
+        /// becomes 'it'\''s'. A null value becomes ''.
+        /// </summary>
+        private static string Quote(object value)
+        {
+            return "'" + (value?.ToString() ?? "").Replace("'", "'\\''") + "'";
+        }
+
+        public void RunRsync(string dirbackup)
+        {
+            // The last path segment is the directory name, as in "/mnt/d/Photos" giving "Photos".
+            // No trailing slash on the source means rsync copies the folder itself under
+            // pathServer.
+            _actualSubDir = _actualDir = dirbackup.Split('/').Last();
+            try
+            {
+                Process p = new Process();
+                p.StartInfo.FileName = "wsl.exe";
+                p.StartInfo.Arguments =
+                    $"sshpass -p {Quote(Application.Current.Properties["password"])} " +
+                    $"rsync -a --numeric-ids --progress --delete " +
+                    $"-e \"ssh -p {_sshPort} -T -c aes128-ctr -o Compression=no -x\" " +
+                    $"{Quote(dirbackup)} " +
+                    $"{Quote(Application.Current.Properties["user"])}@" +
+                    $"{Quote(Application.Current.Properties["ip"])}:" +
+                    $"{Quote(Application.Current.Properties["pathServer"])}";
+
+
+                p.StartInfo.UseShellExecute = false;
+                p.StartInfo.RedirectStandardOutput = true;
+                p.StartInfo.RedirectStandardError = true;
+                p.StartInfo.CreateNoWindow = true;
+                p.OutputDataReceived += new DataReceivedEventHandler(p_OutputDataReceivedRsync);
+                p.ErrorDataReceived += new DataReceivedEventHandler(p_ErrorDataReceived);
+                p.Start();
+                // Async reads must begin after Start, and both streams are drained so WaitForExit
+                // does not stall on a full pipe.
+                p.BeginOutputReadLine();
+                p.BeginErrorReadLine();
+                p.WaitForExit();
+                p.Dispose();
+            }
+            catch (Exception ex)
+            {
+                // Assigning here, rather than appending, drops earlier errors from the run.
+                _errorOutput = $" ERROR: {ex.Message}\n" +
+                    $" Please make sure you have Windows Subsystem installed\n" +
+                    $" and run GetWsl.bat to fix this error\n";
+                UIAction.RunAction("OutSet", _errorOutput);
+            }
+        }
+
+        public void RunScp(string dirbackup)
+        {
+            _actualSubDir = _actualDir = dirbackup.Split('/').Last();
+            try
+            {
+                Process p = new Process();
+                p.StartInfo.FileName = "wsl.exe";
+                p.StartInfo.Arguments =
+                    $"sshpass -p {Quote(Application.Current.Properties["password"])} " +
+                    $"rsync -a --numeric-ids --progress --delete --whole-file " +
+                    $"-e \"ssh -p {_sshPort} -T -c aes128-ctr -o Compression=no -x\" " +
+                    $"{Quote(dirbackup)} " +
+                    $"{Quote(Application.Current.Properties["user"])}@" +
+                    $"{Quote(Application.Current.Properties["ip"])}:" +
+                    $"{Quote(Application.Current.Properties["pathServer"])}";
+
+
+                p.StartInfo.UseShellExecute = false;
+                p.StartInfo.RedirectStandardOutput = true;
+                p.StartInfo.RedirectStandardError = true;
+                p.StartInfo.CreateNoWindow = true;
+                p.OutputDataReceived += new DataReceivedEventHandler(p_OutputDataReceivedScp);
+                p.ErrorDataReceived += new DataReceivedEventHandler(p_ErrorDataReceived);
+                p.Start();
+                p.BeginOutputReadLine();
+                p.BeginErrorReadLine();
+                p.WaitForExit();
+                p.Dispose();
+            }
+            catch (Exception ex)
+            {
+                _errorOutput = $" ERROR: {ex.Message}\n" +
+                    $" Please make sure you have Windows Subsystem installed\n" +
+                    $" and run GetWsl.bat to fix this error\n";
+                UIAction.RunAction("OutSet", _errorOutput);
+            }
+        }
+
+        public void RefreshNextcloud()
+        {
+            try
+            {
+                Process p = new Process();
+                p.StartInfo.FileName = "wsl.exe";
+                p.StartInfo.Arguments =
+                    $"sshpass -p {Quote(Application.Current.Properties["password"])} " +
+                    $"ssh -p {_sshPort} " +
+                    $"{Quote(Application.Current.Properties["user"])}@" +
+                    $"{Quote(Application.Current.Properties["ip"])} " +
+                    Quote($"echo {Quote(Application.Current.Properties["password"])} | " +
+                    $"sudo -S nextcloud.occ files:scan --all");
+                // Output is not redirected, so the scan's result never reaches the log.
+                p.StartInfo.UseShellExecute = false;
+                p.StartInfo.CreateNoWindow = true;
+                p.Start();
+                p.WaitForExit();
+                p.Dispose();
+            }
+            catch (Exception ex)
+            {
+                _errorOutput = $"ERROR: {ex.Message}\n" +
+                    $" Please make sure you have Windows Subsystem installed\n" +
+                    $"and run GetWsl.bat to fix this error\n";
+                UIAction.RunAction("OutSet", _errorOutput);
+            }
+        }
+
+        public void ChangeOwner(string newOwner)
+        {
+            try
+            {
+                Process p = new Process();
+                p.StartInfo.FileName = "wsl.exe";
+                p.StartInfo.Arguments =
+                    $"sshpass -p {Quote(Application.Current.Properties["password"])} " +
+                    $"ssh -p {_sshPort} " +
+                    $"{Quote(Application.Current.Properties["user"])}@" +
+                    $"{Quote(Application.Current.Properties["ip"])} " +
+                    Quote($"echo {Quote(Application.Current.Properties["password"])} | " +
+                    $"sudo -S chown -R {Quote(newOwner)}:{Quote(newOwner)} " +
+                    $"{Quote(Application.Current.Properties["pathServer"])}");
+                p.StartInfo.UseShellExecute = false;
+                p.StartInfo.CreateNoWindow = true;
+                p.Start();
+                p.WaitForExit();
+                p.Dispose();
+            }
+            catch (Exception ex)
+            {
+                _errorOutput = $"ERROR: {ex.Message}\n" +
+                    $" Please make sure you have Windows Subsystem installed\n" +
+                    $"and run GetWsl.bat to fix this error\n";
+                UIAction.RunAction("OutSet", _errorOutput);
+            }
+        }
+
+        /// <summary>
+        /// Sets the fields to empty strings so the concatenations and StartsWith calls have
+        /// non-null values before the first run.
+        /// </summary>
+        public void Init()
+        {
+            _actualSubDir = "";
+            _errorOutput = "";
+            _actualDir = "";
+        }
+
+        public void ResetError()
+        {
+            _errorOutput = "";
+        }
+
+        /// <summary>
+        /// Every ssh call, including the one rsync runs, uses this port.
+        /// </summary>
+        string _sshPort = "2000";
+    }
+}
