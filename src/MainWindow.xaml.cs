@@ -30,7 +30,7 @@ namespace BackupApp
             {
                 string[] lines = File.ReadAllLines(pathUser);
                 // A file with fewer than four lines is ignored, which leaves the empty defaults
-                // and a null _backups.
+                // and an empty _backups.
                 if (lines.Count() >= 4)
                 {
                     Application.Current.Properties["ip"] = StringCipher.Decrypt(lines[0], "PASSPHRASE_PLACEHOLDER");
@@ -64,7 +64,7 @@ namespace BackupApp
         /// This relative path resolves against the current working directory.
         /// </summary>
         private string pathUser = "user.txt";
-        private ObservableCollection<Backup> _backups;
+        private ObservableCollection<Backup> _backups = new ObservableCollection<Backup>();
         public MainWindow()
         {
             InitializeComponent();
@@ -94,8 +94,8 @@ namespace BackupApp
             userDatas.Add(StringCipher.Encrypt((string)Application.Current.Properties["user"], "PASSPHRASE_PLACEHOLDER"));
             userDatas.Add(StringCipher.Encrypt((string)Application.Current.Properties["password"], "PASSPHRASE_PLACEHOLDER"));
             userDatas.Add(StringCipher.Encrypt((string)Application.Current.Properties["pathServer"], "PASSPHRASE_PLACEHOLDER"));
-            // Null when no usable file was read, and then only the four settings lines are
-            // written.
+            // Empty when no usable file was read and no folder was added, and then only the four
+            // settings lines are written.
             if (_backups != null)
             {
                 userDatas.AddRange(_backups.Select(item => item.DirectoryName + ";" + item.Type));
