@@ -52,7 +52,8 @@ namespace BackupApp
             _wsl.ChangeOwner((string)System.Windows.Application.Current.Properties["user"]);
             foreach (var item in _backupStorage.GetBackups())
             {
-                if (item.Selected)
+                // After a Cancel the folders not yet reached are skipped, and the run ends as usual.
+                if (item.Selected && !_wsl.Stopped)
                 {
                     HandleDirectory(item);
                 }
@@ -74,6 +75,7 @@ namespace BackupApp
                 // This is called on the UI thread before the worker starts, so "Start" may touch
                 // controls directly.
                 UIAction.RunAction("Start");
+                _wsl.Resume();
                 foreach (var item in _backupStorage.GetBackups())
                 {
                     if (item.Selected)
@@ -85,6 +87,18 @@ namespace BackupApp
 
                 _backupThread = new Thread(BackupDirectories);
                 _backupThread.Start();
+            }
+        }
+
+        /// <summary>
+        /// Ends the transfer that runs now and skips the rest of the run. It only sets a flag and
+        /// ends a process, so the UI thread never waits on the worker.
+        /// </summary>
+        public void HandleCancelBackup()
+        {
+            if (_backupThread != null && _backupThread.IsAlive)
+            {
+                _wsl.Stop();
             }
         }
 

@@ -92,7 +92,7 @@ namespace BackupApp
 
         private void ClickButtonCancel(object sender, RoutedEventArgs E)
         {
-
+            _backupHandler.HandleCancelBackup();
         }
 
         private void ClickButtonAddBackup(object sender, RoutedEventArgs E)

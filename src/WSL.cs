@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows;
@@ -12,6 +13,8 @@ namespace BackupApp
         private string _actualSubDir;
         private string _errorOutput;
         private string _actualDir;
+        private Process _transfer;
+        private volatile bool _stopped;
         void p_OutputDataReceivedRsync(object sender, DataReceivedEventArgs e)
         {
             if (!string.IsNullOrEmpty(e.Data))
@@ -98,11 +101,13 @@ namespace BackupApp
                 p.OutputDataReceived += new DataReceivedEventHandler(p_OutputDataReceivedRsync);
                 p.ErrorDataReceived += new DataReceivedEventHandler(p_ErrorDataReceived);
                 p.Start();
+                SetTransfer(p);
                 // Async reads must begin after Start, and both streams are drained so WaitForExit
                 // does not stall on a full pipe.
                 p.BeginOutputReadLine();
                 p.BeginErrorReadLine();
                 p.WaitForExit();
+                SetTransfer(null);
                 p.Dispose();
             }
             catch (Exception ex)
@@ -139,9 +144,11 @@ namespace BackupApp
                 p.OutputDataReceived += new DataReceivedEventHandler(p_OutputDataReceivedScp);
                 p.ErrorDataReceived += new DataReceivedEventHandler(p_ErrorDataReceived);
                 p.Start();
+                SetTransfer(p);
                 p.BeginOutputReadLine();
                 p.BeginErrorReadLine();
                 p.WaitForExit();
+                SetTransfer(null);
                 p.Dispose();
             }
             catch (Exception ex)
@@ -220,6 +227,70 @@ namespace BackupApp
             _actualSubDir = "";
             _errorOutput = "";
             _actualDir = "";
+        }
+
+        /// <summary>
+        /// True from a Stop until the next Resume.
+        /// </summary>
+        public bool Stopped
+        {
+            get { return _stopped; }
+        }
+
+        /// <summary>
+        /// Ends the rsync that runs now, and any that starts before the next Resume.
+        /// </summary>
+        public void Stop()
+        {
+            lock (this)
+            {
+                if (!_stopped)
+                {
+                    _stopped = true;
+                    if (_transfer != null)
+                    {
+                        End(_transfer);
+                    }
+                }
+            }
+        }
+
+        public void Resume()
+        {
+            _stopped = false;
+        }
+
+        /// <summary>
+        /// Keeps the rsync that runs now so Stop can end it; one started just after a Stop is
+        /// ended at once.
+        /// </summary>
+        private void SetTransfer(Process p)
+        {
+            lock (this)
+            {
+                _transfer = p;
+                if (_stopped && p != null)
+                {
+                    End(p);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The process may be exiting on its own, and then there is nothing left to end.
+        /// </summary>
+        private static void End(Process p)
+        {
+            try
+            {
+                p.Kill();
+            }
+            catch (InvalidOperationException)
+            {
+            }
+            catch (Win32Exception)
+            {
+            }
         }
 
         public void ResetError()

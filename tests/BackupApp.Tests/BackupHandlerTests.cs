@@ -27,5 +27,15 @@ namespace BackupApp.Tests
             handler.HandleDeleteBackup(added);
             Assert.Empty(backups);
         }
+
+        /// <summary>
+        /// With no backup running, a click on Cancel must neither throw on the UI thread nor stop
+        /// anything.
+        /// </summary>
+        [Fact]
+        public void CancelWithoutRunningBackupDoesNothing()
+        {
+            new BackupHandler(new ObservableCollection<Backup>()).HandleCancelBackup();
+        }
     }
 }
