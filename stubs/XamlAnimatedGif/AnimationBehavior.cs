@@ -1,7 +1,6 @@
 // Stands in for the XamlAnimatedGif package, which the NuGet registry here does not serve.
 // Only the members that BackupApp calls: the attached property SourceUri and SetSourceUri.
 using System;
-using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -39,10 +38,9 @@ namespace XamlAnimatedGif
             }
 
             // A relative URI such as "/Images/loading.gif" names a resource of the application.
-            Stream stream = uri.IsAbsoluteUri ? null : Application.GetResourceStream(uri).Stream;
-            GifBitmapDecoder decoder = stream == null
+            GifBitmapDecoder decoder = uri.IsAbsoluteUri
                 ? new GifBitmapDecoder(uri, BitmapCreateOptions.None, BitmapCacheOption.OnLoad)
-                : new GifBitmapDecoder(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+                : new GifBitmapDecoder(Application.GetResourceStream(uri).Stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
 
             var animation = new ObjectAnimationUsingKeyFrames { RepeatBehavior = RepeatBehavior.Forever };
             TimeSpan time = TimeSpan.Zero;
