@@ -96,10 +96,7 @@ namespace BackupApp
             userDatas.Add(StringCipher.Encrypt((string)Application.Current.Properties["pathServer"], "PASSPHRASE_PLACEHOLDER"));
             // Empty when no usable file was read and no folder was added, and then only the four
             // settings lines are written.
-            if (_backups != null)
-            {
-                userDatas.AddRange(_backups.Select(item => item.DirectoryName + ";" + item.Type));
-            }
+            userDatas.AddRange(_backups.Select(item => item.DirectoryName + ";" + item.Type));
             File.WriteAllText(pathUser, "");
             File.WriteAllLines(pathUser, userDatas.ToArray());
         }
