@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
+using System.Text;
 using System.Windows;
 
 namespace BackupApp
@@ -84,8 +85,12 @@ namespace BackupApp
             {
                 Process p = new Process();
                 p.StartInfo.FileName = "wsl.exe";
+                // sshpass -e reads the password from SSHPASS, which WSLENV hands on to WSL, so it
+                // stays off every command line.
+                p.StartInfo.EnvironmentVariables["SSHPASS"] = (string)Application.Current.Properties["password"];
+                p.StartInfo.EnvironmentVariables["WSLENV"] = "SSHPASS";
                 p.StartInfo.Arguments =
-                    $"sshpass -p {Quote(Application.Current.Properties["password"])} " +
+                    "sshpass -e " +
                     $"rsync -a --numeric-ids --progress --delete " +
                     $"-e \"ssh -p {_sshPort} -T -c aes128-ctr -o Compression=no -x\" " +
                     $"{Quote(dirbackup)} " +
@@ -127,8 +132,10 @@ namespace BackupApp
             {
                 Process p = new Process();
                 p.StartInfo.FileName = "wsl.exe";
+                p.StartInfo.EnvironmentVariables["SSHPASS"] = (string)Application.Current.Properties["password"];
+                p.StartInfo.EnvironmentVariables["WSLENV"] = "SSHPASS";
                 p.StartInfo.Arguments =
-                    $"sshpass -p {Quote(Application.Current.Properties["password"])} " +
+                    "sshpass -e " +
                     $"rsync -a --numeric-ids --progress --delete --whole-file " +
                     $"-e \"ssh -p {_sshPort} -T -c aes128-ctr -o Compression=no -x\" " +
                     $"{Quote(dirbackup)} " +
@@ -166,17 +173,24 @@ namespace BackupApp
             {
                 Process p = new Process();
                 p.StartInfo.FileName = "wsl.exe";
+                p.StartInfo.EnvironmentVariables["SSHPASS"] = (string)Application.Current.Properties["password"];
+                p.StartInfo.EnvironmentVariables["WSLENV"] = "SSHPASS";
                 p.StartInfo.Arguments =
-                    $"sshpass -p {Quote(Application.Current.Properties["password"])} " +
+                    "sshpass -e " +
                     $"ssh -p {_sshPort} " +
                     $"{Quote(Application.Current.Properties["user"])}@" +
                     $"{Quote(Application.Current.Properties["ip"])} " +
-                    Quote($"echo {Quote(Application.Current.Properties["password"])} | " +
-                    $"sudo -S nextcloud.occ files:scan --all");
+                    Quote("sudo -S nextcloud.occ files:scan --all");
                 // Output is not redirected, so the scan's result never reaches the log.
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.CreateNoWindow = true;
+                p.StartInfo.RedirectStandardInput = true;
                 p.Start();
+                // sudo -S reads the password from ssh's input, so it stays off the server's
+                // command line. Raw UTF-8 with "\n" as sudo expects, whatever the local encoding.
+                byte[] password = Encoding.UTF8.GetBytes(Application.Current.Properties["password"] + "\n");
+                p.StandardInput.BaseStream.Write(password, 0, password.Length);
+                p.StandardInput.Close();
                 p.WaitForExit();
                 p.Dispose();
             }
@@ -195,17 +209,22 @@ namespace BackupApp
             {
                 Process p = new Process();
                 p.StartInfo.FileName = "wsl.exe";
+                p.StartInfo.EnvironmentVariables["SSHPASS"] = (string)Application.Current.Properties["password"];
+                p.StartInfo.EnvironmentVariables["WSLENV"] = "SSHPASS";
                 p.StartInfo.Arguments =
-                    $"sshpass -p {Quote(Application.Current.Properties["password"])} " +
+                    "sshpass -e " +
                     $"ssh -p {_sshPort} " +
                     $"{Quote(Application.Current.Properties["user"])}@" +
                     $"{Quote(Application.Current.Properties["ip"])} " +
-                    Quote($"echo {Quote(Application.Current.Properties["password"])} | " +
-                    $"sudo -S chown -R {Quote(newOwner)}:{Quote(newOwner)} " +
+                    Quote($"sudo -S chown -R {Quote(newOwner)}:{Quote(newOwner)} " +
                     $"{Quote(Application.Current.Properties["pathServer"])}");
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.CreateNoWindow = true;
+                p.StartInfo.RedirectStandardInput = true;
                 p.Start();
+                byte[] password = Encoding.UTF8.GetBytes(Application.Current.Properties["password"] + "\n");
+                p.StandardInput.BaseStream.Write(password, 0, password.Length);
+                p.StandardInput.Close();
                 p.WaitForExit();
                 p.Dispose();
             }
