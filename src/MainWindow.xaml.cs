@@ -40,17 +40,17 @@ namespace BackupApp
 
                     _backups = new ObservableCollection<Backup>(lines.Skip(4).Select(line =>
                     {
-                        // Each line after the fourth must read "directory;type". A line without
-                        // ';' makes strs[1] throw.
-                        string[] strs = line.Split(';');
+                        // Each line after the fourth must read "directory;type". The type follows
+                        // the last ';', as a folder name may hold one. A line without ';' throws.
+                        int split = line.LastIndexOf(';');
                         return new Backup()
                         {
-                            DirectoryName = strs[0],
+                            DirectoryName = line.Substring(0, split),
                             Visibility = "Hidden",
                             Value = 0,
                             Loading = "Hidden",
                             Selected = true,
-                            Type = strs[1]
+                            Type = line.Substring(split + 1)
                         };
                     }));
                 }
