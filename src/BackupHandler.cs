@@ -35,7 +35,7 @@ namespace BackupApp
             }
             else
             {
-                _wsl.RunScp(SourcePath);
+                _wsl.RunRsyncWholeFile(SourcePath);
             }
             item.Value = 100;
             item.Loading = "Hidden";

@@ -37,7 +37,7 @@ namespace BackupApp
                 UIAction.RunAction("OutSet", newContent);
             }
         }
-        void p_OutputDataReceivedScp(object sender, DataReceivedEventArgs e)
+        void p_OutputDataReceivedRsyncWholeFile(object sender, DataReceivedEventArgs e)
         {
             if (!string.IsNullOrEmpty(e.Data))
             {
@@ -125,7 +125,7 @@ namespace BackupApp
             }
         }
 
-        public void RunScp(string dirbackup)
+        public void RunRsyncWholeFile(string dirbackup)
         {
             _actualSubDir = _actualDir = dirbackup.Split('/').Last();
             try
@@ -148,7 +148,7 @@ namespace BackupApp
                 p.StartInfo.RedirectStandardOutput = true;
                 p.StartInfo.RedirectStandardError = true;
                 p.StartInfo.CreateNoWindow = true;
-                p.OutputDataReceived += new DataReceivedEventHandler(p_OutputDataReceivedScp);
+                p.OutputDataReceived += new DataReceivedEventHandler(p_OutputDataReceivedRsyncWholeFile);
                 p.ErrorDataReceived += new DataReceivedEventHandler(p_ErrorDataReceived);
                 p.Start();
                 SetTransfer(p);
